@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+using System.Text;
+
+internal static class Module1
+{
+    /// <summary>
+    /// Returns the number of characters copied. A missing key yields the default "" and 0.
+    /// </summary>
+    [DllImport("KERNEL32.DLL", EntryPoint = "GetPrivateProfileString", CharSet = CharSet.Auto)]
+    public static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder lpReturnedString, int nSize, string lpFileName);
+}
