@@ -186,7 +186,7 @@ namespace BranoTix
                 if (value == 0)
                     Grabber.SetValue("EncoderDirection", "Forward");
                 else if (value == 1)
-                    Grabber.SetValue("EncoderDirection", "Reverse");
+                    Grabber.SetValue("EncoderDirection", "Backward");
             }
         }
         /// <summary>Grabデバイス名 (CameraFolder)</summary>
