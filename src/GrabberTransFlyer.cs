@@ -333,6 +333,19 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
         NotifyError(obj, NotifycationMode.log, $"Camera{index}", message);
     }
 
+    /// <summary>エラー通知</summary>
+    /// <param name="obj">失敗したSDKオブジェクト</param>
+    /// <param name="mode">通知方法</param>
+    /// <param name="funcName">関数名</param>
+    /// <param name="message">メッセージ</param>
+    private void NotifyError(object obj, NotifycationMode mode, string funcName, string message)
+    {
+        if ((mode & NotifycationMode.popup) != 0)
+            NotifyMessage?.Invoke(funcName, message);
+        if ((mode & NotifycationMode.log) != 0)
+            OnLOG?.Invoke(funcName, message);
+    }
+
     /// <summary>パラメータ取得</summary>
     /// <param name="channel">カメラ番号</param>
     /// <param name="tag">パラメータ名</param>
