@@ -10,7 +10,8 @@ namespace Avaldata.Tf.Net
     /// <summary>
     /// A handle on a simulated board. While acquisition runs, its own thread writes a frame into
     /// the next buffer on each software trigger, or every few tens of milliseconds while
-    /// ExposureMode is "Timed", and raises FrameEnd.
+    /// TriggerMode is "Off" and ExposureMode "Timed", and raises FrameEnd once the frame's
+    /// ExposureTime (in microseconds) is over.
     /// </summary>
     public class ITraAcqGrabber : ITraAcqNode, IDisposable
     {
@@ -149,8 +150,14 @@ namespace Avaldata.Tf.Net
                 bool triggered = _trigger.WaitOne(40);
                 if (!_running)
                     break;
-                if (triggered || (_board.Features.TryGet("ExposureMode", out string mode) && mode == "Timed"))
-                    Deliver();
+                if (triggered || (_board.Features.TryGet("TriggerMode", out string trigger) && trigger == "Off"
+                    && _board.Features.TryGet("ExposureMode", out string mode) && mode == "Timed"))
+                {
+                    _board.Features.TryGet("ExposureTime", out int exposure);
+                    // A frame whose exposure is cut short by GrabStop never comes.
+                    if (!SpinWait.SpinUntil(() => !_running, Math.Max(0, exposure / 1000)))
+                        Deliver();
+                }
             }
         }
 
