@@ -62,7 +62,7 @@ public class GrabTests : HostTest
     }
 
     [Fact]
-    public void FrameThatCannotBeConverted_IsLoggedNotPoppedUp()
+    public void FailedSnaps_AreLoggedNotPoppedUp_AndTheNextSnapWorks()
     {
         Assert.Equal(3, Host.OPEN());
         var size = (Size)Host.GetParam(0, "GrabSize");
@@ -76,8 +76,14 @@ public class GrabTests : HostTest
         {
             Host.SetParam(0, "GrabSize", size);
         }
-        Assert.Single(Logs);
+        // An exposure longer than the 3 s wait times the snap out.
+        Host.SetParam(0, "ExpTime", 3500000);
+        Assert.Null(Host.Grab(0));
+        Host.SetParam(0, "ExpTime", 10000);
+        Assert.NotNull(Host.Grab(0));
+        Assert.Equal(2, Logs.Count);
         Assert.StartsWith("Camera0: ", Logs[0]);
+        Assert.Equal("Camera0: Snap Timeout", Logs[1]);
         Assert.Empty(Popups);
     }
 }

@@ -247,13 +247,16 @@ namespace BranoTix
         public CogImage8Grey Grab()
         {
             // A second concurrent call returns null at once instead of waiting for the running
-            // one.
-            if (_isGrab.WaitOne(0))
+            // one. The lock makes the check and the Set one step.
+            lock (_isGrab)
             {
-                return null;
-            }
+                if (_isGrab.WaitOne(0))
+                {
+                    return null;
+                }
 
-            _isGrab.Set();
+                _isGrab.Set();
+            }
             try
             {
                 // Clears any signal left by an earlier frame, such as one from live mode, so the
@@ -264,10 +267,11 @@ namespace BranoTix
                     Error?.Invoke(Index, Grabber, "Snap Error (Start)");
                     return null;
                 }
-                // Waits up to 3000 ms for FrameEnd, then stops acquisition and reports a timeout.
+                // Waits up to 3000 ms for FrameEnd, then restarts acquisition and reports a timeout.
                 if (!EvGrab.WaitOne(3000))
                 {
                     Grabber.GrabStop();
+                    Grabber.Grab();
                     Error?.Invoke(Index, Grabber, "Snap Timeout");
                     return null;
                 }
@@ -289,9 +293,10 @@ namespace BranoTix
                 return;
             }
             _isLive = true;
-            // Switches exposure away from TriggerControlled, so frames arrive without a software
-            // trigger. StopLive restores it.
+            // Switches triggering off and exposure away from TriggerControlled, so frames arrive
+            // without a software trigger. StopLive restores both.
             Grabber.SetValue("ExposureMode", "Timed");
+            Grabber.SetValue("TriggerMode", "Off");
         }
         /// <summary>ライブ画像取込み停止</summary>
         public void StopLive()
@@ -301,6 +306,7 @@ namespace BranoTix
                 return;
             }
             _isLive = false;
+            Grabber.SetValue("TriggerMode", "On");
             Grabber.SetValue("ExposureMode", "TriggerControlled");
         }
 
