@@ -115,9 +115,12 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
         }
         uint camera_flags = 0;
 
-        // 各Grabber 
-        for (uint i = 0; i < nNumOfGrabber; i++)
+        // 各Grabber: only the first MaxCameras, as many as the camera arrays hold
+        for (uint i = 0; i < nNumOfGrabber && i < MaxCameras; i++)
         {
+            // Each grabber keeps its camera number's place in the list, null when it fails.
+            _grabber.Add(null);
+
             // Grabber取得 
             ITraAcqGrabber pGrabber = null;
             if (!_traFactory.GetGrabber(i, ref pGrabber))
@@ -138,6 +141,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
                 if (!pGrabber.UserSetLoad(BranoTix.GrabberControl.UserSet))
                 {
                     NotifyError(pGrabber, NotifycationMode.all, "Grabber.Open", $"Error: Grabber{i + 1} UserSet Load.");
+                    pGrabber.Close();
                     continue;
                 }
             }
@@ -147,15 +151,15 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             if (!pGrabber.GetFirstCamera(ref pCamera))
             {
                 NotifyError(pGrabber, NotifycationMode.all, "GrabberOpen", $"Error: Grabber{i + 1} Get Camera Object.");
+                pGrabber.Close();
                 continue;
             }
-            // Only the first MaxCameras grabbers get a flag. Each one found shifts a 1 in, so two
-            // cameras give 0b11 = 3. The flag is set before GrabPrepared, so a grabber that fails
-            // there still counts.
+            // Each camera found sets the bit of its number, so two cameras give 0b11 = 3. The flag
+            // is set before GrabPrepared, so a grabber that fails there still counts.
             if (i < MaxCameras)
             {
                 CAMERAENABLED[i] = pCamera != null ? true : false;
-                camera_flags = (camera_flags << 1) | 1u;
+                camera_flags |= 1u << (int)i;
             }
 
 
@@ -163,6 +167,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             if (!pGrabber.GrabPrepared(BufferSize))
             {
                 NotifyError(pGrabber, NotifycationMode.all, "Grabber.Open", $"Error: Grabber{i + 1} GrabPrepared.");
+                pGrabber.Close();
                 continue;
             }
 
@@ -171,7 +176,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             BranoTix.GrabberControl grabber = new BranoTix.GrabberControl((int)i, pGrabber, pCamera);
             grabber.ImageGrabbed += OnImageGrabbed;
             grabber.Error += OnError;
-            _grabber.Add(grabber);
+            _grabber[_grabber.Count - 1] = grabber;
         }
 
         _isClosed = false;
@@ -353,7 +358,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
     public override object GetParam(int channel, string tag)
     {
         // Unlike Grab and StartLive, an out-of-range channel throws here instead of being ignored.
-        if ((channel < 0) || (channel >= _grabber.Count))
+        if ((channel < 0) || (channel >= _grabber.Count) || (_grabber[channel] == null))
         {
             throw new ArgumentOutOfRangeException();
         }
@@ -382,7 +387,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
     /// <param name="data">設定値</param>
     public override void SetParam(int channel, string tag, object data)
     {
-        if ((channel < 0) || (channel >= _grabber.Count))
+        if ((channel < 0) || (channel >= _grabber.Count) || (_grabber[channel] == null))
         {
             throw new ArgumentOutOfRangeException();
         }

@@ -31,6 +31,8 @@ public class GrabTests : HostTest
     {
         Assert.Equal(-1, Host.Grab());
 
+        // A third board has no camera number, so it is left out.
+        Environment.SetEnvironmentVariable("AVALTF_GRABBERS", "3");
         Assert.Equal(3, Host.OPEN());
         Assert.Equal(0, Host.Grab());
         Assert.All(Host.CAMERAIMAGE, Assert.NotNull);

@@ -22,16 +22,20 @@ public class OpenCloseTests : HostTest
     }
 
     [Fact]
-    public void Open_BoardHeldByAnotherHost_ReportsItAsPopupAndLog()
+    public void Open_BoardHeldByAnotherHost_ReportsItAsPopupAndLog_AndKeepsCameraNumbers()
     {
         var first = new GrabberTransFlyer();
         try
         {
-            Assert.Equal(3, first.OPEN());
-            Assert.Equal(0, Host.OPEN());
+            Environment.SetEnvironmentVariable("AVALTF_GRABBERS", "1");
+            Assert.Equal(1, first.OPEN());
+            Environment.SetEnvironmentVariable("AVALTF_GRABBERS", null);
+            Assert.Equal(2, Host.OPEN());
             Assert.Contains("Grabber.Open: Error: Open Grabber 1.", Popups);
             Assert.Contains("Grabber.Open: Error: Open Grabber 1.", Logs);
-            Assert.False(Host.CAMERAENABLED[0]);
+            Assert.Equal(new[] { false, true }, Host.CAMERAENABLED);
+            Assert.Null(Host.Grab(0));
+            Assert.NotNull(Host.Grab(1));
         }
         finally
         {

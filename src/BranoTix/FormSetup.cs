@@ -42,12 +42,12 @@ namespace BranoTix
 
             // Only Ch1 is wired to this handler. Because it fires on both check and uncheck, it
             // also refreshes the fields when Ch2 is selected.
-            if (RadioButtonCh1.Checked && (_ctrl.Count >= 1))
+            if (RadioButtonCh1.Checked && (_ctrl.Count >= 1) && (_ctrl[0] != null))
             {
                 TextBoxIniFile.Text = _ctrl[0].Name;
                 TextBoxExposure.Text = String.Format("{0}", _ctrl[0].ExposureTime);
             }
-            else if (RadioButtonCh2.Checked && (_ctrl.Count >= 2))
+            else if (RadioButtonCh2.Checked && (_ctrl.Count >= 2) && (_ctrl[1] != null))
             {
                 TextBoxIniFile.Text = _ctrl[1].Name;
                 TextBoxExposure.Text = String.Format("{0}", _ctrl[1].ExposureTime);
@@ -79,7 +79,7 @@ namespace BranoTix
             }
 
 
-            if (RadioButtonCh1.Checked && (_ctrl.Count >= 1))
+            if (RadioButtonCh1.Checked && (_ctrl.Count >= 1) && (_ctrl[0] != null))
             {
                 _ctrl[0].ExposureTime = value;
                 // The new value is saved to the user set file right away, so it is loaded again on
@@ -87,7 +87,7 @@ namespace BranoTix
                 _ctrl[0].Save();
                 OnExposureTimeChanged?.Invoke(0, value);
             }
-            else if (RadioButtonCh2.Checked && (_ctrl.Count >= 2))
+            else if (RadioButtonCh2.Checked && (_ctrl.Count >= 2) && (_ctrl[1] != null))
             {
                 _ctrl[1].ExposureTime = value;
                 _ctrl[1].Save();
