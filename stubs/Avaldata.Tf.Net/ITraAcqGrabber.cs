@@ -156,20 +156,19 @@ namespace Avaldata.Tf.Net
                     _board.Features.TryGet("ExposureTime", out int exposure);
                     // A frame whose exposure is cut short by GrabStop never comes.
                     if (!SpinWait.SpinUntil(() => !_running, Math.Max(0, exposure / 1000)))
-                        Deliver();
+                        Deliver(exposure);
                 }
             }
         }
 
         /// <summary>
-        /// Writes a moving pattern whose brightness grows with ExposureTime and the camera's
+        /// Writes a moving pattern whose brightness grows with the exposure read at its start and the camera's
         /// DigitalGain into the next buffer.
         /// </summary>
-        private void Deliver()
+        private void Deliver(int exposure)
         {
             _board.Features.TryGet("Width", out int width);
             _board.Features.TryGet("Height", out int height);
-            _board.Features.TryGet("ExposureTime", out int exposure);
             _board.Camera.Features.TryGet("DigitalGain", out double gain);
             width = Math.Max(0, width);
             height = Math.Max(0, height);
