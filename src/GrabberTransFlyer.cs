@@ -156,11 +156,8 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             }
             // Each camera found sets the bit of its number, so two cameras give 0b11 = 3. The flag
             // is set before GrabPrepared, so a grabber that fails there still counts.
-            if (i < MaxCameras)
-            {
-                CAMERAENABLED[i] = pCamera != null ? true : false;
-                camera_flags |= 1u << (int)i;
-            }
+            CAMERAENABLED[i] = pCamera != null ? true : false;
+            camera_flags |= 1u << (int)i;
 
 
             // GrabberにBuffer allocate
