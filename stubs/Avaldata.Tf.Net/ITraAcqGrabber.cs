@@ -162,8 +162,8 @@ namespace Avaldata.Tf.Net
         }
 
         /// <summary>
-        /// Writes a moving pattern whose brightness grows with the exposure read at its start and the camera's
-        /// DigitalGain into the next buffer.
+        /// Writes a moving pattern whose brightness grows with the frame's exposure and the
+        /// camera's DigitalGain into the next buffer.
         /// </summary>
         private void Deliver(int exposure)
         {
