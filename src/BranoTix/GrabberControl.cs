@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using Avaldata.Tf.Net;
-using static Module1;
+using static NativeMethods;
 
 namespace BranoTix
 {

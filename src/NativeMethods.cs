@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-internal static class Module1
+internal static class NativeMethods
 {
     /// <summary>
     /// Returns the number of characters copied. A missing key yields the default "" and 0.
