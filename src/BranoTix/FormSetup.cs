@@ -21,7 +21,7 @@ namespace BranoTix
         public event InitializeRequiredEventHandler OnInitializeRequired;
 
         /// <summary>Redによる表示要求イベント</summary>
-        public event DisplayMessageEventHandlerstring OnDisplayMessage;
+        public event DisplayMessageEventHandler OnDisplayMessage;
 
         /// <summary>
         /// Keeps a reference to the caller's list, not a copy.
@@ -277,7 +277,7 @@ namespace BranoTix
         /// <summary>
         /// Handler signatures raised by this dialog.
         /// </summary>
-        public delegate void DisplayMessageEventHandlerstring(string funcName, string header);
+        public delegate void DisplayMessageEventHandler(string funcName, string header);
         public delegate void ExposureTimeChangedEventHandler(int channel, int exptime);
         public delegate void InitializeRequiredEventHandler();
         #region Windows フォーム デザイナで生成されたコード
