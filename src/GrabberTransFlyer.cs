@@ -22,7 +22,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
 
     /// <summary>通知方法</summary>
     [Flags()]
-    enum NotifycationMode
+    enum NotificationMode
     {
         /// <summary>
         /// The flags combine, so "all" means popup plus log.
@@ -90,21 +90,21 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
         _traFactory = new ITraFactory();
         if (_traFactory == null)
         {
-            NotifyError(_traFactory, NotifycationMode.all, "Grabber.Open", "Could not create a new ITraFactory instance.");
+            NotifyError(_traFactory, NotificationMode.all, "Grabber.Open", "Could not create a new ITraFactory instance.");
             return -1;
         }
 
         bool bUpdated = false;
         if (!_traFactory.UpdateInterfaceList(5000, ref bUpdated))
         {
-            NotifyError(_traFactory, NotifycationMode.all, "Grabber.Open", "Error: Update Interface List.");
+            NotifyError(_traFactory, NotificationMode.all, "Grabber.Open", "Error: Update Interface List.");
             return -1;
         }
 
         uint nNumOfGrabber = 0;
         if (!_traFactory.GetNumberOfGrabber(ref nNumOfGrabber))
         {
-            NotifyError(_traFactory, NotifycationMode.all, "Grabber.Open", "Error: Get Grabber Count.");
+            NotifyError(_traFactory, NotificationMode.all, "Grabber.Open", "Error: Get Grabber Count.");
             return -1;
         }
         // No grabbers is reported but not treated as failure; the method goes on and returns 0
@@ -125,13 +125,13 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             ITraAcqGrabber pGrabber = null;
             if (!_traFactory.GetGrabber(i, ref pGrabber))
             {
-                NotifyError(_traFactory, NotifycationMode.all, "Grabber.Open", $"Error: Get Grabber {i + 1}.");
+                NotifyError(_traFactory, NotificationMode.all, "Grabber.Open", $"Error: Get Grabber {i + 1}.");
                 continue;
             }
 
             if (!pGrabber.Open(OpenAccessModeEnum.AAM_OPEN_EXCLUSIVE))
             {
-                NotifyError(pGrabber, NotifycationMode.all, "Grabber.Open", $"Error: Open Grabber {i + 1}.");
+                NotifyError(pGrabber, NotificationMode.all, "Grabber.Open", $"Error: Open Grabber {i + 1}.");
                 continue;
             }
 
@@ -140,7 +140,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             {
                 if (!pGrabber.UserSetLoad(BranoTix.GrabberControl.UserSet))
                 {
-                    NotifyError(pGrabber, NotifycationMode.all, "Grabber.Open", $"Error: Grabber{i + 1} UserSet Load.");
+                    NotifyError(pGrabber, NotificationMode.all, "Grabber.Open", $"Error: Grabber{i + 1} UserSet Load.");
                     pGrabber.Close();
                     continue;
                 }
@@ -150,7 +150,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             ITraAcqCamera pCamera = null;
             if (!pGrabber.GetFirstCamera(ref pCamera))
             {
-                NotifyError(pGrabber, NotifycationMode.all, "GrabberOpen", $"Error: Grabber{i + 1} Get Camera Object.");
+                NotifyError(pGrabber, NotificationMode.all, "GrabberOpen", $"Error: Grabber{i + 1} Get Camera Object.");
                 pGrabber.Close();
                 continue;
             }
@@ -163,7 +163,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             // GrabberにBuffer allocate
             if (!pGrabber.GrabPrepared(BufferSize))
             {
-                NotifyError(pGrabber, NotifycationMode.all, "Grabber.Open", $"Error: Grabber{i + 1} GrabPrepared.");
+                NotifyError(pGrabber, NotificationMode.all, "Grabber.Open", $"Error: Grabber{i + 1} GrabPrepared.");
                 pGrabber.Close();
                 continue;
             }
@@ -332,7 +332,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
     private void OnError(int index, ITraAcqGrabber obj, string message)
     {
         // Runtime grabber errors are only logged, never shown as popups.
-        NotifyError(obj, NotifycationMode.log, $"Camera{index}", message);
+        NotifyError(obj, NotificationMode.log, $"Camera{index}", message);
     }
 
     /// <summary>エラー通知</summary>
@@ -340,11 +340,11 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
     /// <param name="mode">通知方法</param>
     /// <param name="funcName">関数名</param>
     /// <param name="message">メッセージ</param>
-    private void NotifyError(object obj, NotifycationMode mode, string funcName, string message)
+    private void NotifyError(object obj, NotificationMode mode, string funcName, string message)
     {
-        if ((mode & NotifycationMode.popup) != 0)
+        if ((mode & NotificationMode.popup) != 0)
             NotifyMessage?.Invoke(funcName, message);
-        if ((mode & NotifycationMode.log) != 0)
+        if ((mode & NotificationMode.log) != 0)
             OnLOG?.Invoke(funcName, message);
     }
 
