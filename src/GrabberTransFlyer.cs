@@ -156,7 +156,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
             }
             // Each camera found sets the bit of its number, so two cameras give 0b11 = 3. The flag
             // is set before GrabPrepared, so a grabber that fails there still counts.
-            CAMERAENABLED[i] = pCamera != null ? true : false;
+            CAMERAENABLED[i] = pCamera != null;
             camera_flags |= 1u << (int)i;
 
 
@@ -213,7 +213,7 @@ public class GrabberTransFlyer : BranoTix.InterfaceGrabber
         {
             x.Error -= OnError;
             x.ImageGrabbed -= OnImageGrabbed;
-            x?.Dispose();
+            x.Dispose();
             if (x.Index < MaxCameras)
             {
                 CAMERAENABLED[x.Index] = false;

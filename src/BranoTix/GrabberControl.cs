@@ -235,9 +235,9 @@ namespace BranoTix
             Grabber.GrabStop();
             Grabber.FrameEnd -= FrameEnd;
             Grabber.CameraRemoval -= CameraRemoval;
-            Grabber?.UnregisterBufferAll();
-            Grabber?.Close();
-            Grabber?.Dispose();
+            Grabber.UnregisterBufferAll();
+            Grabber.Close();
+            Grabber.Dispose();
 
             EvGrab?.Dispose();
         }
